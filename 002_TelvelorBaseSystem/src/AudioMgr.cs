@@ -98,7 +98,7 @@ namespace Telvelor.BaseSystem
 
         public void SetSFXVolume(float volume)
         {
-            FMODUnity.RuntimeManager.StudioSystem.setParameterByName("SFX_Volume", volume);
+            FMODUnity.RuntimeManager.StudioSystem.setParameterByName("SFX Volume", volume);
         }
 
         /// <summary>

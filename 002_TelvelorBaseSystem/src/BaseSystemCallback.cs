@@ -271,8 +271,8 @@ namespace Telvelor.BaseSystem
         {
             bool isSaved = false;
             // The save write starts before the panel shows. The 0.25 s wait keeps the panel
-            // visible briefly, and the scene load waits for the save to finish. No completion
-            // callback is passed, so FinishLoading is not called from here.
+            // visible briefly, and the scene load waits for the save to finish. FinishLoading
+            // hides the panel once the scene is in.
             SaveSaveFile(() =>
             {
                 isSaved = true;
@@ -284,7 +284,7 @@ namespace Telvelor.BaseSystem
             SingletonBase<ScenesMgr>.I().LoadAddressableSceneAsyn(Constant.GameMainLevelName, UnityEngine.SceneManagement.LoadSceneMode.Single, (x) =>
             {
                 loadingPanel.UpdateProgress(x);
-            }, null);
+            }, FinishLoading);
         }
 
         public static void CheckStatus()

@@ -5,7 +5,6 @@ using NewPlayText;
 using NewPlayText.GraphSpace;
 using Telvelor.BaseSystem;
 using Telvelor.Framework;
-using Telvelor.Framework.Lotus.Log;
 using UnityEngine;
 
 namespace Telvelor.Gameplay

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using Telvelor.Framework;
-using Telvelor.Framework.Lotus.Log;
 using UnityEngine;
 using UnityEngine.AddressableAssets;
 

@@ -439,7 +439,7 @@ namespace Telvelor.Gameplay
                            lineDrawer.currVirtualLine.LineName;
                 }
                 
-                if (gridType != SingleGridType.None)
+                if (gridType != SingleGridType.Empty)
                 {
                     return false;
                 }
@@ -462,7 +462,7 @@ namespace Telvelor.Gameplay
                 return (string)indexes[endPnt.xPos, endPnt.yPos].GridData["LineName"] ==
                        lineDrawer.currVirtualLine.LineName;
             }
-            if (gridType1 != SingleGridType.None)
+            if (gridType1 != SingleGridType.Empty)
             {
                 return false;
             }

@@ -140,9 +140,9 @@ namespace UnityEngine
                 DestroyGameObject(child.gameObject);
             foreach (var c in go.components.ToList())
                 DestroyComponent(c);
-            go.transform.parent?.children.Remove(go.transform);
+            go.transform.parent?.children.RemoveAll(x => ReferenceEquals(x, go.transform));
             go.destroyed = true;
-            gameObjects.Remove(go);
+            gameObjects.RemoveAll(x => ReferenceEquals(x, go));
         }
 
         internal static void DestroyComponent(Component c)
@@ -156,11 +156,12 @@ namespace UnityEngine
                 }
                 if (mb.awoken)
                     Call(mb, "OnDestroy");
-                behaviours.Remove(mb);
+                behaviours.RemoveAll(x => ReferenceEquals(x, mb));
             }
             c.destroyed = true;
+            // Destroyed objects are all equal to null, so they are taken out by reference.
             if (!(c is Transform))
-                c.gameObject.components.Remove(c);
+                c.gameObject.components.RemoveAll(x => ReferenceEquals(x, c));
         }
 
         static object Call(MonoBehaviour mb, string name)

@@ -44,19 +44,19 @@ namespace UnityEngine
             go.transform.root.gameObject.sceneHandle = SceneManager.DontDestroyOnLoadHandle;
         }
 
-        public static T FindObjectOfType<T>() where T : Object
+        public static T FindObjectOfType<T>() where T : Object => FindObjectsOfType<T>().FirstOrDefault();
+
+        /// <summary>The active and enabled ones in the loaded scenes.</summary>
+        public static T[] FindObjectsOfType<T>() where T : Object
         {
+            var found = new List<T>();
             foreach (var go in Host.AllGameObjects())
             {
                 if (!go.activeInHierarchy)
                     continue;
-                foreach (var c in go.components)
-                {
-                    if (c is T t && !(c is Behaviour b && !b.enabled))
-                        return t;
-                }
+                found.AddRange(go.components.OfType<T>().Where(c => !(c is Behaviour b && !b.enabled)));
             }
-            return null;
+            return found.ToArray();
         }
     }
 
@@ -210,7 +210,7 @@ namespace UnityEngine
                 return;
             // An object taken out of a hierarchy stays in the scene it was in.
             int sceneHandle = root.gameObject.sceneHandle;
-            m_parent?.children.Remove(this);
+            m_parent?.children.RemoveAll(x => ReferenceEquals(x, this));
             m_parent = newParent;
             m_parent?.children.Add(this);
             gameObject.sceneHandle = sceneHandle;
@@ -221,7 +221,7 @@ namespace UnityEngine
         {
             if (m_parent == null)
                 return;
-            m_parent.children.Remove(this);
+            m_parent.children.RemoveAll(x => ReferenceEquals(x, this));
             m_parent.children.Insert(Math.Min(index, m_parent.children.Count), this);
         }
 

@@ -255,6 +255,7 @@ namespace NewPlayText
             else if (currNode is EventNode)
             {
                 board.SetCurrState(board.eventState, true);
+                OnCustomEvent.Invoke();
             }
             else if (currNode is ReceiveFromCode)
             {

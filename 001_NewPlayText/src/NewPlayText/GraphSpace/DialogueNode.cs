@@ -1,0 +1,93 @@
+using System.Text.RegularExpressions;
+using XNode;
+
+namespace NewPlayText.GraphSpace
+{
+    /// <summary>
+    /// A line said by TalkingPerson. DialogState types it out and waits for input.
+    /// </summary>
+    [CreateNodeMenu("Dialogue/Dialogue")]
+    [NodeWidth(320)]
+    [NodeTint("#6A5ACD")]
+    public class DialogueNode : Node
+    {
+        // A {Variable} placeholder: braces around a name holding no brace.
+        static readonly Regex VariablePattern = new Regex(@"\{([^{}]+)\}");
+
+        [Input] public Empty Input;
+        [Output(connectionType: ConnectionType.Multiple)] public Empty Output;
+
+        public TalkingPerson TalkingPerson;
+
+        /// <summary>
+        /// May hold {Variable} placeholders, filled from the graph's profile by currDialogText.
+        /// </summary>
+        public string DialogText = string.Empty;
+
+        /// <summary>
+        /// DialogText with each {Variable} replaced by its value in the profile for PlayText's
+        /// language. A placeholder the profile has no value for stays as written. For example,
+        /// "Hi {UserName}" with UserName set to "Ann" gives "Hi Ann".
+        /// </summary>
+        public string currDialogText
+        {
+            get
+            {
+                if (string.IsNullOrEmpty(DialogText))
+                {
+                    return string.Empty;
+                }
+
+                DialogueGraph dialogueGraph = graph as DialogueGraph;
+                DialogueProfile profile = dialogueGraph != null ? dialogueGraph.GetProfile() : null;
+                if (profile == null)
+                {
+                    return DialogText;
+                }
+
+                // Asked only when the text has a placeholder, so text without one needs no PlayText.
+                string language = null;
+                return VariablePattern.Replace(DialogText, match =>
+                {
+                    if (language == null)
+                    {
+                        language = PlayText.I().Language;
+                    }
+                    string value = profile.GetValue(match.Groups[1].Value, language);
+                    return value ?? match.Value;
+                });
+            }
+        }
+
+        public override object GetValue(NodePort port)
+        {
+            return null;
+        }
+
+        public Node MoveBack()
+        {
+            // Follows the first input link, for SyncBackward's walk back to the start.
+            NodePort backPort = GetInputPort(nameof(Input));
+            if (backPort.IsConnected)
+            {
+                return backPort.Connection.node;
+            }
+            return null;
+        }
+
+        public Node MoveNext()
+        {
+            NodePort outputPort = GetOutputPort(nameof(Output));
+            if (outputPort.IsConnected)
+            {
+                Node tmpNode = outputPort.Connection.node;
+                // A connected node that fails this check ends the path, the same as no connection.
+                if (DialogueGraph.IsVaildNodeForMoveNext(tmpNode))
+                {
+                    return tmpNode;
+                }
+            }
+            return null;
+        }
+    }
+}

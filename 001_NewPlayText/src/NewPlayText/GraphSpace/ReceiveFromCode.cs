@@ -1,0 +1,20 @@
+using XNode;
+
+namespace NewPlayText.GraphSpace
+{
+    /// <summary>
+    /// The dialogue holds here until code starts another graph. There is no output port.
+    /// </summary>
+    [CreateNodeMenu("Control/Receive From Code")]
+    [NodeWidth(200)]
+    [NodeTint("#FF6347")]
+    public class ReceiveFromCode : Node
+    {
+        [Input] public Empty Input;
+
+        public override object GetValue(NodePort port)
+        {
+            return null;
+        }
+    }
+}

@@ -1,0 +1,55 @@
+using FMODUnity;
+using XNode;
+
+namespace NewPlayText.GraphSpace
+{
+    /// <summary>
+    /// Plays BGM, or stops the music playing. Runs at once and moves on.
+    /// </summary>
+    [CreateNodeMenu("Control/Set BGM")]
+    [NodeWidth(280)]
+    [NodeTint("#FF6347")]
+    public class SetBGMNode : Node
+    {
+        [Input] public Empty Input;
+        [Output(connectionType: ConnectionType.Multiple)] public Empty Output;
+
+        public BGMNodeControlType controlType;
+
+        /// <summary>
+        /// Used only by Play.
+        /// </summary>
+        public EventReference BGM;
+
+        public override object GetValue(NodePort port)
+        {
+            return null;
+        }
+
+        public Node MoveBack()
+        {
+            // Follows the first input link, for SyncBackward's walk back to the start.
+            NodePort backPort = GetInputPort(nameof(Input));
+            if (backPort.IsConnected)
+            {
+                return backPort.Connection.node;
+            }
+            return null;
+        }
+
+        public Node MoveNext()
+        {
+            NodePort outputPort = GetOutputPort(nameof(Output));
+            if (outputPort.IsConnected)
+            {
+                Node tmpNode = outputPort.Connection.node;
+                // A connected node that fails this check ends the path, the same as no connection.
+                if (DialogueGraph.IsVaildNodeForMoveNext(tmpNode))
+                {
+                    return tmpNode;
+                }
+            }
+            return null;
+        }
+    }
+}
