@@ -135,29 +135,29 @@ namespace Example
                 s.Append($"{y,3} |");
                 for (int x = 0; x < grid.Width; x++)
                 {
-                    s.Append(Cell(grid.AllGridData[x, y]).PadLeft(8));
+                    s.Append(Cell(grid.AllGridData[x, y]).PadLeft(10));
                 }
                 s.AppendLine();
             }
-            s.AppendLine("     " + string.Concat(Enumerable.Range(0, grid.Width).Select(x => x.ToString().PadLeft(8))));
+            s.AppendLine("     " + string.Concat(Enumerable.Range(0, grid.Width).Select(x => x.ToString().PadLeft(10))));
             foreach (var unit in grid.UnitDatas.Select(u => u.unit).Where(u => !(u is LineUnit)))
             {
                 string heads = string.Join(",", new[] { "Top", "Left", "Bottom", "Right" }.Where(d => Lit(unit.transform, d + "Port")));
                 s.AppendLine($"  {unit.name} at ({unit.Pos_X},{unit.Pos_Y}){(heads.Length > 0 ? " heads " + heads : "")}{Colour(unit)}");
-                foreach (var port in unit.GetComponentsInChildren<ConverterOutPort>())
+                foreach (var port in unit.GetComponentsInChildren<ConverterInPort>().Cast<MonoBehaviour>().Concat(unit.GetComponentsInChildren<ConverterOutPort>()))
                 {
                     string portHeads = string.Join(",", new[] { "Top", "Left", "Bottom", "Right" }.Where(d => Lit(port.transform, d + "Port")));
-                    s.AppendLine($"    {port.name}: scanning {port.myRenderer.material.GetFloat("_IsScaning")}{(portHeads.Length > 0 ? " heads " + portHeads : "")}{Colour(port)}");
+                    s.AppendLine($"    {port.name}:{(portHeads.Length > 0 ? " heads " + portHeads : "")}{Colour(port)}, scanning {port.GetComponent<Renderer>().material.GetFloat("_IsScaning")}");
                 }
             }
-            var committed = new HashSet<UnitBase>(grid.UnitDatas.Select(u => u.unit));
-            var hover = grid.LineDrawer.board.drawingState.hoverLineUnit;
-            var preview = Object.FindObjectsOfType<LineUnit>().Where(l => !committed.Contains(l) && l != hover).ToList();
-            if (preview.Count > 0 || hover != null && hover.transform.position.x >= 0)
+            var drawing = grid.LineDrawer.board.drawingState;
+            if (grid.LineDrawer.board.currState == drawing && grid.LineDrawer.currVirtualLine != null)
             {
-                bool valid = (preview.Count > 0 ? preview[0] : hover).GetComponentsInChildren<Renderer>().First().material.GetColor("_LineBaseColor").r != GameScenes.InvalidColor.r;
-                s.AppendLine($"  drawing {(valid ? "valid" : "INVALID")}: {string.Join(" ", preview.Select(l => $"({l.Pos_X},{l.Pos_Y}){l.InPortDirection}>{l.OutPortDirection}"))}"
-                    + (hover != null && hover.transform.position.x >= 0 ? $" tip ({hover.Pos_X},{hover.Pos_Y})" : ""));
+                var committed = new HashSet<UnitBase>(grid.UnitDatas.Select(u => u.unit));
+                var preview = Object.FindObjectsOfType<LineUnit>().Where(l => !committed.Contains(l) && l != drawing.hoverLineUnit).ToList();
+                var shown = preview.Append(drawing.hoverLineUnit).SelectMany(l => l.GetComponentsInChildren<Renderer>()).FirstOrDefault();
+                bool valid = shown == null || !shown.material.GetColor("_LineBaseColor").Equals(GameScenes.InvalidColor);
+                s.AppendLine($"  drawing {grid.LineDrawer.currVirtualLine.LineName} {(valid ? "valid" : "INVALID")}: {string.Join(" ", preview.Select(l => $"({l.Pos_X},{l.Pos_Y}){l.InPortDirection}>{l.OutPortDirection}"))} tip ({drawing.hoverLineUnit.Pos_X},{drawing.hoverLineUnit.Pos_Y})");
             }
         }
 
