@@ -67,8 +67,10 @@ namespace Example
 
         public static void Run(string command)
         {
+            // What follows a # is a comment.
+            command = command.Split('#')[0].Trim();
             string[] words = command.Split(' ', 2, StringSplitOptions.RemoveEmptyEntries);
-            if (words.Length == 0 || words[0].StartsWith("#"))
+            if (words.Length == 0)
             {
                 return;
             }
