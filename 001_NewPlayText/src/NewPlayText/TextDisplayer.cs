@@ -1,12 +1,11 @@
 using System;
-using System.Globalization;
 using TMPro;
 
 namespace NewPlayText
 {
     /// <summary>
-    /// Types a passage into a text box one character at a time. UpdateTick drives it. For
-    /// example, at 18 characters a second, "Hello" is fully shown after about 0.28 s.
+    /// Types a passage into a text box one character at a time, driven by UpdateTick. For example,
+    /// at 18 characters a second, "Hello" is fully shown after about 0.28 s.
     /// </summary>
     [Serializable]
     public class TextDisplayer
@@ -25,45 +24,32 @@ namespace NewPlayText
         float currentSpeed;
 
         string fullText = string.Empty;
-        // Where each character starts in fullText. A character is one text element, so a
-        // surrogate pair or a letter with its accents appears whole.
-        int[] charStarts = new int[0];
         // Characters typed so far, with the fraction of the next one.
         float typedProgress;
-        int shownChars;
         Action onFinished;
 
-        /// <summary>
-        /// Sets the text box and the typing speed. Any passage being typed is dropped.
-        /// </summary>
         public void Setup(TMP_Text text, float charsPerSecond)
         {
             textTarget = text;
             this.charsPerSecond = charsPerSecond;
-            currentSpeed = charsPerSecond;
-            onFinished = null;
-            status = Status.Idle;
         }
 
         /// <summary>
-        /// Empties the text box and starts typing text from its start. onFinished runs once, from
+        /// Empties the text box and types text from its start. onFinished runs once, from
         /// UpdateTick, when the whole text shows.
         /// </summary>
         public void StartPlayText(string text, Action onFinished)
         {
-            fullText = text ?? string.Empty;
-            charStarts = StringInfo.ParseCombiningCharacters(fullText);
+            fullText = text;
             typedProgress = 0f;
-            shownChars = 0;
             currentSpeed = charsPerSecond;
             this.onFinished = onFinished;
             status = Status.Typing;
-            ShowText(string.Empty);
+            textTarget.text = string.Empty;
         }
 
         /// <summary>
-        /// Types on by deltaTime's worth of characters; at a high speed several appear at once. A
-        /// speed of zero or less shows the whole text at once.
+        /// Types on by deltaTime's worth of characters; at a high speed several appear at once.
         /// </summary>
         public void UpdateTick(float deltaTime)
         {
@@ -71,32 +57,12 @@ namespace NewPlayText
             {
                 return;
             }
-
-            int totalChars = charStarts.Length;
-            if (currentSpeed > 0f)
-            {
-                typedProgress += Math.Max(0f, deltaTime) * currentSpeed;
-            }
-            else
-            {
-                typedProgress = totalChars;
-            }
-
-            int typedChars = typedProgress >= totalChars ? totalChars : (int)typedProgress;
-            if (typedChars != shownChars)
-            {
-                shownChars = typedChars;
-                int length = shownChars < totalChars ? charStarts[shownChars] : fullText.Length;
-                ShowText(fullText.Substring(0, length));
-            }
-
-            if (shownChars >= totalChars)
+            typedProgress = Math.Min(typedProgress + deltaTime * currentSpeed, fullText.Length);
+            textTarget.text = fullText.Substring(0, (int)typedProgress);
+            if ((int)typedProgress == fullText.Length)
             {
                 status = Status.TextEnd;
-                // Cleared before the call, so it runs once even if it starts another passage.
-                Action finished = onFinished;
-                onFinished = null;
-                finished?.Invoke();
+                onFinished.Invoke();
             }
         }
 
@@ -105,18 +71,7 @@ namespace NewPlayText
         /// </summary>
         public void StartSkipping()
         {
-            if (status == Status.Typing)
-            {
-                currentSpeed = PlayText.SkippingTypingSpeed;
-            }
-        }
-
-        void ShowText(string text)
-        {
-            if (textTarget != null)
-            {
-                textTarget.text = text;
-            }
+            currentSpeed = PlayText.SkippingTypingSpeed;
         }
     }
 }

@@ -25,37 +25,16 @@ namespace NewPlayText.GraphSpace
         public string DialogText = string.Empty;
 
         /// <summary>
-        /// DialogText with each {Variable} replaced by its value in the profile for PlayText's
-        /// language. A placeholder the profile has no value for stays as written. For example,
-        /// "Hi {UserName}" with UserName set to "Ann" gives "Hi Ann".
+        /// DialogText with each {Variable} replaced by its value in the graph's profile for
+        /// PlayText's language. A placeholder the profile has no value for stays as written. For
+        /// example, "Hi {UserName}" with UserName set to "Ann" gives "Hi Ann".
         /// </summary>
         public string currDialogText
         {
             get
             {
-                if (string.IsNullOrEmpty(DialogText))
-                {
-                    return string.Empty;
-                }
-
-                DialogueGraph dialogueGraph = graph as DialogueGraph;
-                DialogueProfile profile = dialogueGraph != null ? dialogueGraph.GetProfile() : null;
-                if (profile == null)
-                {
-                    return DialogText;
-                }
-
-                // Asked only when the text has a placeholder, so text without one needs no PlayText.
-                string language = null;
-                return VariablePattern.Replace(DialogText, match =>
-                {
-                    if (language == null)
-                    {
-                        language = PlayText.I().Language;
-                    }
-                    string value = profile.GetValue(match.Groups[1].Value, language);
-                    return value ?? match.Value;
-                });
+                DialogueProfile profile = (graph as DialogueGraph).GetProfile();
+                return VariablePattern.Replace(DialogText, match => profile.GetValue(match.Groups[1].Value, PlayText.I().Language) ?? match.Value);
             }
         }
 

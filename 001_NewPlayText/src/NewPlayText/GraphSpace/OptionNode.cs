@@ -5,8 +5,8 @@ using XNode;
 namespace NewPlayText.GraphSpace
 {
     /// <summary>
-    /// A choice. Option i leads on through its own output port, "Options i", which GetOptionPort
-    /// makes the first time it is asked for.
+    /// A choice. Option i leads on through its own output port, "Options i", added to the node
+    /// with AddDynamicOutput as the option is made.
     /// </summary>
     [CreateNodeMenu("Dialogue/Option")]
     [NodeWidth(320)]
@@ -28,25 +28,6 @@ namespace NewPlayText.GraphSpace
             return null;
         }
 
-        /// <summary>
-        /// The output port of option index, made with AddDynamicOutput if it doesn't exist yet.
-        /// Null when there is no such option.
-        /// </summary>
-        public NodePort GetOptionPort(int index)
-        {
-            if (index < 0 || index >= Options.Count)
-            {
-                return null;
-            }
-            string portName = nameof(Options) + " " + index;
-            NodePort port = GetOutputPort(portName);
-            if (port == null)
-            {
-                port = AddDynamicOutput(typeof(Empty), ConnectionType.Multiple, portName);
-            }
-            return port;
-        }
-
         public Node MoveBack()
         {
             // Follows the first input link, for SyncBackward's walk back to the start.
@@ -63,7 +44,8 @@ namespace NewPlayText.GraphSpace
         /// </summary>
         public Node MoveNext(int index)
         {
-            NodePort outputPort = GetOptionPort(index);
+            // Each option has its own output port, "Options 0", "Options 1" and so on.
+            NodePort outputPort = GetOutputPort(nameof(Options) + " " + index);
             if (outputPort != null && outputPort.IsConnected)
             {
                 Node tmpNode = outputPort.Connection.node;
