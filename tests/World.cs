@@ -67,8 +67,8 @@ namespace Tests
         /// <summary>Loads a scene as Single, the way the game's scene changes do, and lets it start.</summary>
         public static void Load(string path)
         {
-            SceneManager.LoadSceneAsync(path);
-            RunUntil(() => SceneManager.GetActiveScene().path == path);
+            var loading = SceneManager.LoadSceneAsync(path);
+            RunUntil(() => loading.isDone);
             Host.Step();
         }
 
