@@ -227,10 +227,10 @@ namespace Telvelor.Gameplay
 
                     if (singleGridData.singleGridType == SingleGridType.Line)
                     {
-                        // A line cell touching this out port belongs to it only if its OutPort
+                        // A line cell touching this out port belongs to it only if its InPort
                         // points back toward the port cell, so lines merely passing alongside are
                         // left in place.
-                        if (singleGridData.GridData["OutPort"].Value<int>() == (int)InvertPortDirection(port))
+                        if (singleGridData.GridData["InPort"].Value<int>() == (int)InvertPortDirection(port))
                         {
                             RemoveLineFromPoint(singleGridData, checkPos_X, checkPos_Y);
                         }
