@@ -76,25 +76,10 @@ namespace XNode
         }
 
         /// <summary>
-        /// Adds an output port with no field behind it. A null fieldName picks the first free
-        /// "dynamicOutput N". A name already in use throws.
+        /// Adds an output port named fieldName, with no field behind it.
         /// </summary>
         public NodePort AddDynamicOutput(Type type, ConnectionType connectionType = ConnectionType.Multiple, string fieldName = null)
         {
-            if (fieldName == null)
-            {
-                int index = 0;
-                while (Ports.ContainsKey("dynamicOutput " + index))
-                {
-                    index++;
-                }
-                fieldName = "dynamicOutput " + index;
-            }
-            else if (Ports.ContainsKey(fieldName))
-            {
-                throw new ArgumentException("Node " + name + " already has a port named \"" + fieldName + "\".", nameof(fieldName));
-            }
-
             NodePort port = new NodePort(this, fieldName, type, false, connectionType);
             Ports.Add(fieldName, port);
             return port;
@@ -201,23 +186,11 @@ namespace XNode
         }
 
         /// <summary>
-        /// Links this port and the other one, both ways. One must be an input and the other an
-        /// output. A side of ConnectionType.Override first drops the link it had.
+        /// Links this output and an input, both ways. A side of ConnectionType.Override first
+        /// drops the link it had.
         /// </summary>
         public void Connect(NodePort port)
         {
-            if (port == null)
-            {
-                throw new ArgumentNullException(nameof(port));
-            }
-            if (port == this)
-            {
-                throw new InvalidOperationException("A port can't be connected to itself.");
-            }
-            if (port.IsInput == IsInput)
-            {
-                throw new InvalidOperationException("Can't connect two " + (IsInput ? "inputs" : "outputs") + ": " + Describe() + " and " + port.Describe() + ".");
-            }
             if (connections.Contains(port))
             {
                 return;
@@ -242,11 +215,6 @@ namespace XNode
                 other.connections.Remove(this);
             }
             connections.Clear();
-        }
-
-        string Describe()
-        {
-            return (node != null ? node.name : "?") + "." + fieldName;
         }
     }
 
