@@ -83,18 +83,21 @@ namespace Example
 
             LevelOpening = ScriptableObject.CreateInstance<DialogueGraph>();
             LevelOpening.name = "LevelOpening";
-            Chain(LevelOpening, Start(LevelOpening, "English"),
-                Line(LevelOpening, Ada, "Drag from a start point to the end of the same colour."));
-
             GoBack = ScriptableObject.CreateInstance<DialogueGraph>();
             GoBack.name = "GoBack";
-            Chain(GoBack, Start(GoBack, "English"),
-                Background(GoBack, Room),
-                Avatar(GoBack, Ada, "smile", SetAvatarNode.AvatarControlType.Show, AvatarPosition.Left),
-                Line(GoBack, Ada, "The doors are open. Well done, {UserName}."),
-                Add<EventNode>(GoBack),
-                Line(GoBack, Kai, "Now, who locked them?"),
-                Add<ReceiveFromCode>(GoBack));
+            foreach (string language in new[] { "English", "中文" })
+            {
+                bool english = language == "English";
+                Chain(LevelOpening, Start(LevelOpening, language),
+                    Line(LevelOpening, Ada, english ? "Drag from a start point to the end of the same colour." : "从起点拖到同色的终点。"));
+                Chain(GoBack, Start(GoBack, language),
+                    Background(GoBack, Room),
+                    Avatar(GoBack, Ada, "smile", SetAvatarNode.AvatarControlType.Show, AvatarPosition.Left),
+                    Line(GoBack, Ada, english ? "The doors are open. Well done, {UserName}." : "门开了。干得好，{UserName}。"),
+                    Add<EventNode>(GoBack),
+                    Line(GoBack, Kai, english ? "Now, who locked them?" : "那么，是谁锁的门？"),
+                    Add<ReceiveFromCode>(GoBack));
+            }
         }
 
         static EventReference Sound(string path, float length = 0f)

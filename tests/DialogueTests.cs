@@ -105,6 +105,7 @@ namespace Tests
                 Host.Step();
                 Assert.Equal("你好，" + Environment.UserName + "。", playText.DisplayText.text);
                 Assert.Equal("艾达", playText.NameText.text);
+                Assert.All(new[] { Assets.HackIntro, Assets.LevelOpening, Assets.GoBack }, graph => Assert.NotNull(graph.GetStartPoint("中文")));
             }
             finally
             {
