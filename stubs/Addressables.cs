@@ -15,7 +15,6 @@ namespace UnityEngine.ResourceManagement.AsyncOperations
 
         public bool IsDone => operation.isDone;
         public float PercentComplete => operation.progress();
-        public TObject Result => operation.result;
 
         /// <summary>Called at once when the operation is already done.</summary>
         public event Action<AsyncOperationHandle<TObject>> Completed
@@ -61,7 +60,6 @@ namespace UnityEngine.ResourceManagement.ResourceProviders
 {
     public struct SceneInstance
     {
-        public Scene Scene { get; internal set; }
     }
 }
 
@@ -114,7 +112,7 @@ namespace UnityEngine.AddressableAssets
             var op = new Operation<SceneInstance>();
             AsyncOperation load = SceneManager.LoadSceneAsync(key.ToString(), loadMode);
             op.progress = () => load.progress;
-            load.completed += _ => op.Finish(new SceneInstance { Scene = SceneManager.GetSceneAt(SceneManager.sceneCount - 1) });
+            load.completed += _ => op.Finish(new SceneInstance());
             return op.Handle;
         }
 

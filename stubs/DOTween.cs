@@ -17,7 +17,7 @@ namespace DG.Tweening
 
     public enum Ease
     {
-        Linear, InQuart, OutQuart, OutQuad
+        InQuart, OutQuart, OutQuad
     }
 
     /// <summary>
@@ -113,8 +113,6 @@ namespace DG.Tweening
         {
             switch (ease)
             {
-                case Ease.Linear:
-                    return t;
                 case Ease.InQuart:
                     return t * t * t * t;
                 case Ease.OutQuart:

@@ -13,7 +13,7 @@ using UnityEngine;
 
 namespace FMOD
 {
-    public struct GUID : global::System.IEquatable<GUID>
+    public struct GUID
     {
         readonly global::System.Guid guid;
 
@@ -27,9 +27,6 @@ namespace FMOD
         public static bool operator ==(GUID a, GUID b) => a.guid == b.guid;
         public static bool operator !=(GUID a, GUID b) => a.guid != b.guid;
 
-        public bool Equals(GUID other) => guid == other.guid;
-        public override bool Equals(object other) => other is GUID g && g.guid == guid;
-        public override int GetHashCode() => guid.GetHashCode();
         public override string ToString() => "{" + guid.ToString("D") + "}";
     }
 
@@ -58,7 +55,7 @@ namespace FMOD.Studio
 
     public enum PLAYBACK_STATE
     {
-        PLAYING, SUSTAINING, STOPPED, STARTING, STOPPING
+        PLAYING, STOPPED
     }
 
     /// <summary>The Studio system; its global parameters are shared by every handle.</summary>

@@ -80,7 +80,7 @@ namespace XNode
         /// </summary>
         public NodePort AddDynamicOutput(Type type, ConnectionType connectionType = ConnectionType.Multiple, string fieldName = null)
         {
-            NodePort port = new NodePort(this, fieldName, type, false, connectionType);
+            NodePort port = new NodePort(this, false, connectionType);
             Ports.Add(fieldName, port);
             return port;
         }
@@ -129,13 +129,13 @@ namespace XNode
             {
                 if (info.IsDefined(typeof(InputAttribute), true))
                 {
-                    made[info.Name] = new NodePort(this, info.Name, info.FieldType, true, ConnectionType.Multiple);
+                    made[info.Name] = new NodePort(this, true, ConnectionType.Multiple);
                     continue;
                 }
                 OutputAttribute output = info.GetCustomAttribute<OutputAttribute>(true);
                 if (output != null)
                 {
-                    made[info.Name] = new NodePort(this, info.Name, info.FieldType, false, output.connectionType);
+                    made[info.Name] = new NodePort(this, false, output.connectionType);
                 }
             }
             return made;
@@ -147,23 +147,14 @@ namespace XNode
         readonly List<NodePort> connections = new List<NodePort>();
         readonly ConnectionType connectionType;
 
-        internal NodePort(Node node, string fieldName, Type valueType, bool isInput, ConnectionType connectionType)
+        internal NodePort(Node node, bool isInput, ConnectionType connectionType)
         {
             this.node = node;
-            this.fieldName = fieldName;
-            ValueType = valueType;
             IsInput = isInput;
             this.connectionType = connectionType;
         }
 
         public Node node { get; }
-
-        public string fieldName { get; }
-
-        /// <summary>
-        /// The field's type, or the type given to AddDynamicOutput.
-        /// </summary>
-        public Type ValueType { get; }
 
         public bool IsInput { get; }
 
@@ -256,12 +247,7 @@ namespace XNode
     [AttributeUsage(AttributeTargets.Class)]
     public class CreateNodeMenuAttribute : Attribute
     {
-        public string menuName;
-
-        public CreateNodeMenuAttribute(string menuName)
-        {
-            this.menuName = menuName;
-        }
+        public CreateNodeMenuAttribute(string menuName) { }
     }
 
     /// <summary>
@@ -270,12 +256,7 @@ namespace XNode
     [AttributeUsage(AttributeTargets.Class)]
     public class NodeWidthAttribute : Attribute
     {
-        public int width;
-
-        public NodeWidthAttribute(int width)
-        {
-            this.width = width;
-        }
+        public NodeWidthAttribute(int width) { }
     }
 
     /// <summary>
@@ -284,11 +265,6 @@ namespace XNode
     [AttributeUsage(AttributeTargets.Class)]
     public class NodeTintAttribute : Attribute
     {
-        public string hex;
-
-        public NodeTintAttribute(string hex)
-        {
-            this.hex = hex;
-        }
+        public NodeTintAttribute(string hex) { }
     }
 }

@@ -30,7 +30,7 @@ namespace UnityEngine
 
     public enum KeyCode
     {
-        None, Return, Space, Escape
+        Return, Space
     }
 
     /// <summary>
@@ -66,15 +66,13 @@ namespace UnityEngine
 
     public enum FullScreenMode
     {
-        ExclusiveFullScreen, FullScreenWindow, MaximizedWindow, Windowed
+        ExclusiveFullScreen, FullScreenWindow, Windowed
     }
 
     public struct Resolution
     {
         public int width;
         public int height;
-
-        public override string ToString() => $"{width} x {height}";
     }
 
     public static class Screen
@@ -89,8 +87,8 @@ namespace UnityEngine
             set => fullScreenMode = value ? FullScreenMode.FullScreenWindow : FullScreenMode.Windowed;
         }
 
-        /// <summary>What the display offers, smallest first; the host may set it.</summary>
-        public static Resolution[] resolutions { get; set; } =
+        /// <summary>What the display offers, smallest first.</summary>
+        public static Resolution[] resolutions { get; } =
         {
             new Resolution { width = 1280, height = 720 },
             new Resolution { width = 1600, height = 900 },
@@ -250,7 +248,6 @@ namespace UnityEngine
     {
         public int value;
 
-        public static implicit operator int(LayerMask mask) => mask.value;
         public static implicit operator LayerMask(int value) => new LayerMask { value = value };
     }
 
@@ -365,6 +362,5 @@ namespace UnityEngine.Serialization
     [AttributeUsage(AttributeTargets.Field)]
     public class FormerlySerializedAsAttribute : Attribute
     {
-        public FormerlySerializedAsAttribute(string oldName) { }
     }
 }

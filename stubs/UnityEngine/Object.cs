@@ -24,7 +24,6 @@ namespace UnityEngine
 
         public override bool Equals(object other) => other is Object o ? this == o : other == null && IsNull(this);
         public override int GetHashCode() => System.Runtime.CompilerServices.RuntimeHelpers.GetHashCode(this);
-        public override string ToString() => name;
 
         public static void Destroy(Object obj)
         {
@@ -191,17 +190,9 @@ namespace UnityEngine
         public Vector3 position;
         public Vector3 localScale = Vector3.one;
 
-        public Transform parent
-        {
-            get => m_parent;
-            set => SetParent(value);
-        }
+        public Transform parent => m_parent;
 
         public Transform root => m_parent == null ? this : m_parent.root;
-
-        public int childCount => children.Count;
-
-        public Transform GetChild(int index) => children[index];
 
         // Positions are kept in world space, so a move of the parent does not carry its children.
         public void SetParent(Transform newParent, bool worldPositionStays = true)

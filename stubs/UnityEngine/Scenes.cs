@@ -41,13 +41,9 @@ namespace UnityEngine.SceneManagement
 
         public string name => SceneManager.Name(handle);
         public string path => SceneManager.PathOf(handle);
-        public bool isLoaded => SceneManager.IsLoaded(this);
 
         public static bool operator ==(Scene a, Scene b) => a.handle == b.handle;
         public static bool operator !=(Scene a, Scene b) => a.handle != b.handle;
-        public override bool Equals(object other) => other is Scene s && s.handle == handle;
-        public override int GetHashCode() => handle;
-        public override string ToString() => name;
     }
 
     public static class SceneManager
