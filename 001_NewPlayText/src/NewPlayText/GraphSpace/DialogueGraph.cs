@@ -49,5 +49,34 @@ namespace NewPlayText.GraphSpace
             }
             return true;
         }
+
+        /// <summary>
+        /// Follows the input port's first link, for SyncBackward's walk back to the start.
+        /// </summary>
+        public static Node MoveBack(NodePort inputPort)
+        {
+            if (inputPort.IsConnected)
+            {
+                return inputPort.Connection.node;
+            }
+            return null;
+        }
+
+        /// <summary>
+        /// Follows the output port's first link. A missing port, no link, or a linked node that
+        /// fails IsVaildNodeForMoveNext all end the path.
+        /// </summary>
+        public static Node MoveNext(NodePort outputPort)
+        {
+            if (outputPort != null && outputPort.IsConnected)
+            {
+                Node tmpNode = outputPort.Connection.node;
+                if (IsVaildNodeForMoveNext(tmpNode))
+                {
+                    return tmpNode;
+                }
+            }
+            return null;
+        }
     }
 }

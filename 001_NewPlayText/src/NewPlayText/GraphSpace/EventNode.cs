@@ -20,28 +20,12 @@ namespace NewPlayText.GraphSpace
 
         public Node MoveBack()
         {
-            // Follows the first input link, for SyncBackward's walk back to the start.
-            NodePort backPort = GetInputPort(nameof(Input));
-            if (backPort.IsConnected)
-            {
-                return backPort.Connection.node;
-            }
-            return null;
+            return DialogueGraph.MoveBack(GetInputPort(nameof(Input)));
         }
 
         public Node MoveNext()
         {
-            NodePort outputPort = GetOutputPort(nameof(Output));
-            if (outputPort.IsConnected)
-            {
-                Node tmpNode = outputPort.Connection.node;
-                // A connected node that fails this check ends the path, the same as no connection.
-                if (DialogueGraph.IsVaildNodeForMoveNext(tmpNode))
-                {
-                    return tmpNode;
-                }
-            }
-            return null;
+            return DialogueGraph.MoveNext(GetOutputPort(nameof(Output)));
         }
     }
 }

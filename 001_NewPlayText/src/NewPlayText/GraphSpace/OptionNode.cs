@@ -30,13 +30,7 @@ namespace NewPlayText.GraphSpace
 
         public Node MoveBack()
         {
-            // Follows the first input link, for SyncBackward's walk back to the start.
-            NodePort backPort = GetInputPort(nameof(Input));
-            if (backPort.IsConnected)
-            {
-                return backPort.Connection.node;
-            }
-            return null;
+            return DialogueGraph.MoveBack(GetInputPort(nameof(Input)));
         }
 
         /// <summary>
@@ -45,17 +39,7 @@ namespace NewPlayText.GraphSpace
         public Node MoveNext(int index)
         {
             // Each option has its own output port, "Options 0", "Options 1" and so on.
-            NodePort outputPort = GetOutputPort(nameof(Options) + " " + index);
-            if (outputPort != null && outputPort.IsConnected)
-            {
-                Node tmpNode = outputPort.Connection.node;
-                // A connected node that fails this check ends the path, the same as no connection.
-                if (DialogueGraph.IsVaildNodeForMoveNext(tmpNode))
-                {
-                    return tmpNode;
-                }
-            }
-            return null;
+            return DialogueGraph.MoveNext(GetOutputPort(nameof(Options) + " " + index));
         }
     }
 }

@@ -25,17 +25,7 @@ namespace NewPlayText.GraphSpace
 
         public Node MoveNext()
         {
-            NodePort outputPort = GetOutputPort(nameof(Output));
-            if (outputPort.IsConnected)
-            {
-                Node tmpNode = outputPort.Connection.node;
-                // A connected node that fails this check ends the path, the same as no connection.
-                if (DialogueGraph.IsVaildNodeForMoveNext(tmpNode))
-                {
-                    return tmpNode;
-                }
-            }
-            return null;
+            return DialogueGraph.MoveNext(GetOutputPort(nameof(Output)));
         }
     }
 }
