@@ -177,6 +177,19 @@ namespace Tests
             Next();
             World.Wait(0.5f);
             Assert.Equal(0f, right.canvasGroup.alpha);
+
+            var bob = ScriptableObject.CreateInstance<TalkingPerson>();
+            bob.expressions.Add(new ExpressionData { Name = "normal", avatarSprite = new Sprite("Bob_normal") });
+            var hide = SetAvatarNode.AvatarControlType.Hide;
+            playText.StartPlayGraph(Graph(
+                Avatar(eve, "normal", AvatarPosition.Middle), Avatar(bob, "normal", AvatarPosition.Middle), Avatar(eve, "normal", AvatarPosition.Middle, control: hide), Line(bob, "Mine now."),
+                Avatar(eve, "smile", AvatarPosition.Right), Avatar(bob, "normal", AvatarPosition.Middle, control: hide), Avatar(eve, "smile", AvatarPosition.Middle), Line(eve, "Back.")));
+            World.Wait(0.5f);
+            Assert.Equal(("Bob_normal", 1f), (middle.avatarImg.sprite.name, middle.canvasGroup.alpha));
+
+            Next();
+            World.Wait(0.6f);
+            Assert.Equal(("Eve_smile", 1f, 0f), (middle.avatarImg.sprite.name, middle.canvasGroup.alpha, right.canvasGroup.alpha));
         }
 
         [Fact]
@@ -266,6 +279,10 @@ namespace Tests
             Assert.IsType<ReceiveFromCodeState>(playText.board.currState);
             Next();
             Assert.IsType<ReceiveFromCode>(playText.currNode);
+            int finished = 0;
+            playText.AddOnGraphFinishedAction(() => finished++);
+            playText.GoNextNode();
+            Assert.Equal((true, 1), (playText.currNode == null, finished));
 
             playText.RemoveOnCustomEventAction(goOn);
             playText.StartPlayGraph(Assets.GoBack);
@@ -336,6 +353,11 @@ namespace Tests
             Assert.Equal(("Kai_angry", "Ada_smile"), (slots[0].avatarImg.sprite.name, slots[2].avatarImg.sprite.name));
             Assert.Equal((1f, 0f, 1f), (slots[0].canvasGroup.alpha, slots[1].canvasGroup.alpha, slots[2].canvasGroup.alpha));
             Assert.Equal((target, "Here we are."), (playText.currNode, playText.DisplayText.text));
+
+            var receive = Node<ReceiveFromCode>();
+            Graph(Background(Assets.Room), Line(Assets.Ada, "Wait here."), receive);
+            playText.JumpToNode(receive);
+            Assert.Equal((receive, typeof(ReceiveFromCodeState)), (playText.currNode, playText.board.currState.GetType()));
         }
 
         [Fact]

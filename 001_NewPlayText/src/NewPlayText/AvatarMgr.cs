@@ -63,6 +63,7 @@ namespace NewPlayText {
                     MoveFrom(true, newPlaceAvatar);
             }
             newPlaceAvatar.avatarImg.sprite = expression.avatarSprite;
+            FreeSlot(newPlaceAvatar);
             // Add throws if the speaker is already mapped, which the early returns above prevent.
             talkingPersonPairAvatar.Add(tPerson, newPlaceAvatar);
         }
@@ -86,8 +87,12 @@ namespace NewPlayText {
             if (talkingPersonPairAvatar[tPerson].moveTween != null)
                 talkingPersonPairAvatar[tPerson].moveTween.Complete();
             talkingPersonPairAvatar.Remove(tPerson);
+            FreeSlot(newPlace);
             if (newPlace.moveTween != null)
                 newPlace.moveTween.Complete();
+            // A hide still fading this slot out would otherwise take the moved avatar down with it.
+            if (newPlace.fadeInTween != null)
+                newPlace.fadeInTween.Kill();
             oldPlace.canvasGroup.alpha = 0;
             newPlace.avatarImg.sprite = sprite;
             newPlace.canvasGroup.alpha = 1;
@@ -99,6 +104,13 @@ namespace NewPlayText {
                 newPlace.moveTween = newPlace.avatarRect.DOMove(pos, 0.5f);
             }
             talkingPersonPairAvatar.Add(tPerson, newPlace);
+        }
+
+        // The speaker who held the slot gives it up to the one taking it.
+        private void FreeSlot(AvatarReference slot) {
+            foreach (var key in new List<TalkingPerson>(talkingPersonPairAvatar.Keys))
+                if (talkingPersonPairAvatar[key] == slot)
+                    talkingPersonPairAvatar.Remove(key);
         }
 
         public void HideAvatar(TalkingPerson tPerson, bool isFastForward) {

@@ -232,6 +232,14 @@ namespace NewPlayText
             {
                 currNode = (currNode as WaitNode).MoveNext();
             }
+            else if (currNode is ReceiveFromCode)
+            {
+                currNode = (currNode as ReceiveFromCode).MoveNext();
+            }
+            else if (currNode is JumpToMiniGameNode)
+            {
+                currNode = (currNode as JumpToMiniGameNode).MoveNext();
+            }
         }
 
         //Execute "Normal Node" 执行【正常Node】里的逻辑
@@ -377,7 +385,7 @@ namespace NewPlayText
             {
                 BlackscreenTween.Kill();
             }
-            blackScreenGroup.DOFade(1, 1f).SetEase(Ease.InQuart);
+            BlackscreenTween = blackScreenGroup.DOFade(1, 1f).SetEase(Ease.InQuart);
             yield return new WaitForSeconds(1);
             // Avatars are cleared while the screen is fully black, so their removal isn't seen.
             AvatarMgr.ClearAvatar();
@@ -387,7 +395,7 @@ namespace NewPlayText
             {
                 BlackscreenTween.Kill();
             }
-            blackScreenGroup.DOFade(0, 1f).SetEase(Ease.OutQuart);
+            BlackscreenTween = blackScreenGroup.DOFade(0, 1f).SetEase(Ease.OutQuart);
         }
         #endregion
 
@@ -434,6 +442,18 @@ namespace NewPlayText
                 else if(currNode is WaitNode)
                 {
                     currNode = (currNode as WaitNode).MoveBack();
+                }
+                else if(currNode is ReceiveFromCode)
+                {
+                    currNode = (currNode as ReceiveFromCode).MoveBack();
+                }
+                else if(currNode is JumpToGraphNode)
+                {
+                    currNode = (currNode as JumpToGraphNode).MoveBack();
+                }
+                else if(currNode is JumpToMiniGameNode)
+                {
+                    currNode = (currNode as JumpToMiniGameNode).MoveBack();
                 }
 
                 //若是Avatar Node情绪先暂存

@@ -26,5 +26,10 @@ namespace NewPlayText.GraphSpace
         {
             return null;
         }
+
+        public Node MoveBack()
+        {
+            return DialogueGraph.MoveBack(GetInputPort(nameof(Input)));
+        }
     }
 }

@@ -3,7 +3,8 @@ using XNode;
 namespace NewPlayText.GraphSpace
 {
     /// <summary>
-    /// The dialogue holds here until code starts another graph. There is no output port.
+    /// The dialogue holds here until code starts another graph. There is no output port, so code
+    /// that goes on from here ends the graph.
     /// </summary>
     [CreateNodeMenu("Control/Receive From Code")]
     [NodeWidth(200)]
@@ -13,6 +14,16 @@ namespace NewPlayText.GraphSpace
         [Input] public Empty Input;
 
         public override object GetValue(NodePort port)
+        {
+            return null;
+        }
+
+        public Node MoveBack()
+        {
+            return DialogueGraph.MoveBack(GetInputPort(nameof(Input)));
+        }
+
+        public Node MoveNext()
         {
             return null;
         }
