@@ -190,7 +190,7 @@ namespace Example
         /// The board lies in the XZ plane, one world unit a cell, with cell (0, 0) at the world's
         /// origin; the camera above it sees 100 screen pixels a cell.
         /// </summary>
-        static void BuildLevel(int width, int height, string nextLevel, DialogueGraph goBack, DialogueGraph opening, System.Action<GridHolder> placeUnits)
+        public static void BuildLevel(int width, int height, string nextLevel, DialogueGraph goBack, DialogueGraph opening, System.Action<GridHolder> placeUnits)
         {
             var camera = Make("Main Camera").AddComponent<Camera>();
             camera.transform.position = new Vector3(0, 10, 0);
@@ -235,7 +235,7 @@ namespace Example
             return unit;
         }
 
-        static void Point<T>(GridHolder board, int x, int y, string lineName) where T : UnitBase
+        public static void Point<T>(GridHolder board, int x, int y, string lineName) where T : UnitBase
         {
             var unit = Unit<T>(board, $"{typeof(T).Name} {lineName}", x, y, 1, 1);
             var renderer = Body(unit.gameObject, Color.grey);
@@ -262,7 +262,7 @@ namespace Example
         }
 
         /// <summary>A 1x3 converter: RED in at the bottom, BLUE in at the top, the output between.</summary>
-        static void Converter(GridHolder board, int x, int y, string outName)
+        public static void Converter(GridHolder board, int x, int y, string outName)
         {
             var converter = Unit<ConverterUnit>(board, "Converter", x, y, 1, 3);
             foreach (var (lineName, localY) in new[] { ("RED", 0), ("BLUE", 2) })

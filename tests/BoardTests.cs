@@ -28,6 +28,15 @@ namespace Tests
 
         static int LineCells(GridHolder grid) => Enumerable.Range(0, grid.Width).Sum(x => Enumerable.Range(0, grid.Height).Count(y => World.Cell(grid, x, y) == SingleGridType.Line));
 
+        static (int, int)[] KeyPoints(GridHolder grid) => Drawing(grid).lineDrawer.currVirtualLine.keyPoints.Select(p => (p.xPos, p.yPos)).ToArray();
+
+        /// <summary>A board of the test's own beside the dialogue, built as the example's levels are.</summary>
+        static GridHolder Board(string path, int width, int height, System.Action<GridHolder> placeUnits)
+        {
+            SceneManager.RegisterScene(path, () => GameScenes.BuildLevel(width, height, null, World.Assets.GoBack, null, placeUnits));
+            return World.Level(path);
+        }
+
         static void Button(string label) => Object.FindObjectsOfType<Button>().Single(b => Screenshot.Label(b) == label).onClick.Invoke();
 
         [Fact]
@@ -103,6 +112,17 @@ namespace Tests
             Assert.IsType<LineDrawerOFFState>(grid.LineDrawer.board.currState);
             Assert.Equal(3, LineCells(grid));
             Assert.False(preview[0].gameObject.activeSelf);
+
+            grid = Board("Assets/Scenes/Levels/Crowded.unity", 3, 3, board =>
+            {
+                GameScenes.Point<StartPointUnit>(board, 1, 1, "RED");
+                GameScenes.Point<StartPointUnit>(board, 1, 2, "BLUE");
+            });
+            World.Drag((1, 1), (1, 2), (2, 2));
+            Assert.Equal(new[] { (2, 1) }, KeyPoints(grid));
+            World.Release();
+            World.Drag((1, 1), (2, 1), (2, 2), (1, 2), (0, 2), (0, 1));
+            Assert.Equal(new[] { (2, 1), (2, 2), (1, 2), (0, 2) }, KeyPoints(grid));
         }
 
         [Fact]
@@ -203,6 +223,19 @@ namespace Tests
 
             Assert.Equal(1, SceneManager.sceneCount);
             Assert.Equal(World.Assets.GoBack, PlayText.I().currGraph);
+
+            Board("Assets/Scenes/Levels/Border.unity", 5, 3, board =>
+            {
+                GameScenes.Point<StartPointUnit>(board, 0, 0, "RED");
+                GameScenes.Point<EndPointUnit>(board, 0, 1, "GREEN");
+                GameScenes.Point<StartPointUnit>(board, 0, 2, "BLUE");
+                GameScenes.Converter(board, 4, 0, "GREEN");
+            });
+            World.Drag((0, 0), (1, 0), (2, 0), (3, 0), (4, 0));
+            World.Drag((0, 2), (1, 2), (2, 2), (3, 2), (4, 2));
+            World.Drag((4, 1), (3, 1), (2, 1), (1, 1), (0, 1));
+            World.Wait(1.7f);
+            Assert.Equal(1, SceneManager.sceneCount);
         }
 
         [Fact]

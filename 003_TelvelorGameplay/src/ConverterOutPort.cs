@@ -155,7 +155,13 @@ namespace Telvelor.Gameplay
         public void SetIsActive(bool isActive)
         {
             m_isActive = isActive;
-            cachedMaterial.SetFloat("_IsScaning", isActive ? 1 : 0);
+            // A colour tween left from the last connection change would overwrite the colour set
+            // here.
+            if (ColorTween != null)
+            {
+                ColorTween.Kill();
+            }
+            cachedMaterial.SetFloat("_IsScaning", isActive && !m_isConnectToEnd ? 1 : 0);
             cachedMaterial.SetColor("_Color", isActive? ActiveColor:DeactiveColor);
         }
     }

@@ -82,7 +82,7 @@ namespace Telvelor.Gameplay
                     data.xPos = x;
                     data.yPos = y;
 
-                    AllGridData[x, y] = new SingleGirdData();
+                    AllGridData[x, y] = data;
                 }
             }
         }
@@ -280,6 +280,15 @@ namespace Telvelor.Gameplay
             GetLineUnitRecursive(nextGrid, gridsData, unitsData, isBackward);
         }
 
+        /// <summary>
+        /// The cell at (x, y), or null off the board, where a unit on the border has no neighbour.
+        /// </summary>
+        private SingleGirdData GetGridDataOnBoard(int x, int y)
+        {
+            if (x >= Width || x < 0 || y >= Height || y < 0) return null;
+            return AllGridData[x, y];
+        }
+
         private void DebugLogAllGridData()
         {
         }
@@ -308,9 +317,9 @@ namespace Telvelor.Gameplay
                     int checkPos_Y = startPointUnit.Pos_Y + dir.y;
                     
                     PortDirection port = GetPortDirection(dir);
-                    var singleGridData = AllGridData[checkPos_X, checkPos_Y];
+                    var singleGridData = GetGridDataOnBoard(checkPos_X, checkPos_Y);
 
-                    if (singleGridData.singleGridType != SingleGridType.Line)
+                    if (singleGridData == null || singleGridData.singleGridType != SingleGridType.Line)
                     {
                         startPointUnit.SetPortHeadVisible(port, false);
                         continue;
@@ -350,8 +359,8 @@ namespace Telvelor.Gameplay
                         Vector2Int vector2Int = new Vector2Int(converterUnit.Pos_X + converterUnitConverterInPort.Pos_X, converterUnit.Pos_Y + converterUnitConverterInPort.Pos_Y);
                         
                         PortDirection port = GetPortDirection(dir);
-                        var singleGridData = AllGridData[checkPos_X, checkPos_Y];
-                        if (singleGridData.singleGridType != SingleGridType.Line)
+                        var singleGridData = GetGridDataOnBoard(checkPos_X, checkPos_Y);
+                        if (singleGridData == null || singleGridData.singleGridType != SingleGridType.Line)
                         {
                             
                             converterUnit.SetInPortHeadVisible(vector2Int, port, false);
@@ -387,9 +396,9 @@ namespace Telvelor.Gameplay
                         Vector2Int vector2Int = new Vector2Int(converterUnit.Pos_X + converterUnitConverterOutPort.Pos_X, converterUnit.Pos_Y + converterUnitConverterOutPort.Pos_Y);
                         
                         PortDirection port = GetPortDirection(dir);
-                        var singleGridData = AllGridData[checkPos_X, checkPos_Y];
+                        var singleGridData = GetGridDataOnBoard(checkPos_X, checkPos_Y);
                         
-                        if (singleGridData.singleGridType != SingleGridType.Line)
+                        if (singleGridData == null || singleGridData.singleGridType != SingleGridType.Line)
                         {
                             converterUnit.SetOutPortHeadVisible(vector2Int, port, false);
                             continue;
@@ -429,9 +438,9 @@ namespace Telvelor.Gameplay
                     int checkPos_Y = endPointUnit.Pos_Y + dir.y;
                     
                     PortDirection port = GetPortDirection(dir);
-                    var singleGridData = AllGridData[checkPos_X, checkPos_Y];
+                    var singleGridData = GetGridDataOnBoard(checkPos_X, checkPos_Y);
 
-                    if (singleGridData.singleGridType != SingleGridType.Line)
+                    if (singleGridData == null || singleGridData.singleGridType != SingleGridType.Line)
                     {
                         endPointUnit.SetPortHeadVisible(port, false);
                         continue;

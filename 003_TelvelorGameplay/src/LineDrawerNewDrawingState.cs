@@ -82,6 +82,16 @@ namespace Telvelor.Gameplay
                 {
                     return;
                 }
+                // A blocked step leaves EndPoint where it was: the tip stays, and the walk stops
+                // rather than go on from a cell the line never reached. Only a step back onto the
+                // source moves the tip without EndPoint, so the first step can be taken again.
+                VirtualLineKeyPoint endPoint = lineDrawer.currVirtualLine.EndPoint;
+                VirtualLineKeyPoint startPoint = lineDrawer.currVirtualLine.StartPoint;
+                bool isOnSource = newPosX == startPoint.xPos && newPosY == startPoint.yPos;
+                if (!isOnSource && (endPoint == null || endPoint.xPos != newPosX || endPoint.yPos != newPosY))
+                {
+                    return;
+                }
 
                 currMouseOnPos = new Vector2Int(newPosX,newPosY);
                 RefreshVirtualLineDrawing();
@@ -197,8 +207,9 @@ namespace Telvelor.Gameplay
                 currMouseOnPos.Value.y];
             // The first step off the source only moves EndPoint and adds no keyPoint, so the
             // source cell itself is never stored as a keyPoint.
-            if (lastPointGrid.singleGridType == SingleGridType.StartPoint||
-                lastPointGrid.singleGridType == SingleGridType.ConverterOutPoint)
+            if (lineDrawer.currVirtualLine.keyPoints.Count == 0 &&
+                (lastPointGrid.singleGridType == SingleGridType.StartPoint||
+                lastPointGrid.singleGridType == SingleGridType.ConverterOutPoint))
             {
                 lineDrawer.currVirtualLine.EndPoint = new VirtualLineKeyPoint
                 {
