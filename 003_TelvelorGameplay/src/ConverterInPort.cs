@@ -23,8 +23,8 @@ namespace Telvelor.Gameplay
         public GameObject BottomPort;
         public GameObject RightPort;
         
-        private bool m_isConnectToEnd;
-        public bool IsConnected => m_isConnectToEnd;
+        private bool m_isConnectToStart;
+        public bool IsConnected => m_isConnectToStart;
 
         private Material cachedMaterial;
         private Tween ColorTween;
@@ -57,12 +57,12 @@ namespace Telvelor.Gameplay
         }
         
         /// <summary>
-        /// Despite its name, this sets the connected flag. Repeated calls with the same value do
-        /// nothing, so the running tween isn't restarted.
+        /// Sets the connected flag. Repeated calls with the same value do nothing, so the running
+        /// tween isn't restarted.
         /// </summary>
-        public void SetIsConnectToStart(bool isConnectToEnd)
+        public void SetIsConnectToStart(bool isConnectToStart)
         {
-            if (m_isConnectToEnd== isConnectToEnd)
+            if (m_isConnectToStart== isConnectToStart)
             {
                 return;
             }
@@ -72,9 +72,9 @@ namespace Telvelor.Gameplay
             {
                 ColorTween.Kill();
             }
-            m_isConnectToEnd = isConnectToEnd;
+            m_isConnectToStart = isConnectToStart;
             
-            if (isConnectToEnd)
+            if (isConnectToStart)
             {
                 // On connect it flashes from Highlight down to Active over 1s. On disconnect it
                 // fades to Deactive in 0.2s.

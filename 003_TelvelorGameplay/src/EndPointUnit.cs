@@ -27,7 +27,7 @@ namespace Telvelor.Gameplay
         public GameObject RightPort;
 
 
-        private bool m_isConnectToEnd = false;
+        private bool m_isConnectToStart = false;
 
         private Material cachedMaterial;
         private Tween ColorTween;
@@ -95,20 +95,20 @@ namespace Telvelor.Gameplay
         }
 
 
-        public void SetIsConnectToStart(bool isConnectToEnd)
+        public void SetIsConnectToStart(bool isConnectToStart)
         {
             // Repeated calls with the same state return early, so a running tween is not
             // restarted.
-            if (m_isConnectToEnd == isConnectToEnd) return;
+            if (m_isConnectToStart == isConnectToStart) return;
 
             // Kill the previous tween first so two tweens never write _Color at the same time.
             if (ColorTween != null) ColorTween.Kill();
 
-            m_isConnectToEnd = isConnectToEnd;
+            m_isConnectToStart = isConnectToStart;
 
             // Connecting flashes from HighlightColor down to ActiveColor over 1 s; disconnecting
             // fades to DeactiveColor in 0.2 s.
-            if (isConnectToEnd)
+            if (isConnectToStart)
             {
                 ColorTween = DOVirtual.Color(HighlightColor, ActiveColor, 1.0f, color =>
                 {

@@ -309,7 +309,7 @@ namespace Telvelor.Gameplay
                 StartPointUnit startPointUnit = unitData.unit as StartPointUnit;
                 if (startPointUnit == null) continue;
                 
-                bool isStartPointConnectedTOEnd = false;
+                bool isStartPointConnectedToEnd = false;
                 
                 foreach (Vector2Int dir in allDir)
                 {
@@ -330,14 +330,14 @@ namespace Telvelor.Gameplay
                     if (singleGridData.GridData["InPort"].Value<int>() == (int)InvertPortDirection(port))
                     {
                         startPointUnit.SetPortHeadVisible(port, true);
-                        isStartPointConnectedTOEnd = true;
+                        isStartPointConnectedToEnd = true;
                     }
                     else
                     {
                         startPointUnit.SetPortHeadVisible(port, false);
                     }
                 }
-                startPointUnit.SetIsConnectToEnd(isStartPointConnectedTOEnd);
+                startPointUnit.SetIsConnectToEnd(isStartPointConnectedToEnd);
             }
 
 
@@ -356,14 +356,14 @@ namespace Telvelor.Gameplay
                         
                         // Port cell in grid coordinates: unit origin plus the port's offset inside
                         // the unit.
-                        Vector2Int vector2Int = new Vector2Int(converterUnit.Pos_X + converterUnitConverterInPort.Pos_X, converterUnit.Pos_Y + converterUnitConverterInPort.Pos_Y);
+                        Vector2Int portPos = new Vector2Int(converterUnit.Pos_X + converterUnitConverterInPort.Pos_X, converterUnit.Pos_Y + converterUnitConverterInPort.Pos_Y);
                         
                         PortDirection port = GetPortDirection(dir);
                         var singleGridData = GetGridDataOnBoard(checkPos_X, checkPos_Y);
                         if (singleGridData == null || singleGridData.singleGridType != SingleGridType.Line)
                         {
                             
-                            converterUnit.SetInPortHeadVisible(vector2Int, port, false);
+                            converterUnit.SetInPortHeadVisible(portPos, port, false);
                             continue;
                         }
                         
@@ -372,11 +372,11 @@ namespace Telvelor.Gameplay
                         if (singleGridData.GridData["OutPort"].Value<int>() == (int)InvertPortDirection(port))
                         {
                             isConverterInPortConnectedToStart = true;
-                            converterUnit.SetInPortHeadVisible(vector2Int, port, true);
+                            converterUnit.SetInPortHeadVisible(portPos, port, true);
                         }
                         else
                         {
-                            converterUnit.SetInPortHeadVisible(vector2Int, port, false);
+                            converterUnit.SetInPortHeadVisible(portPos, port, false);
                         }
                     }
                     converterUnitConverterInPort.SetIsConnectToStart(isConverterInPortConnectedToStart);
@@ -393,14 +393,14 @@ namespace Telvelor.Gameplay
                         int checkPos_X = converterUnit.Pos_X + converterUnitConverterOutPort.Pos_X + dir.x;
                         int checkPos_Y = converterUnit.Pos_Y + converterUnitConverterOutPort.Pos_Y + dir.y;
 
-                        Vector2Int vector2Int = new Vector2Int(converterUnit.Pos_X + converterUnitConverterOutPort.Pos_X, converterUnit.Pos_Y + converterUnitConverterOutPort.Pos_Y);
+                        Vector2Int portPos = new Vector2Int(converterUnit.Pos_X + converterUnitConverterOutPort.Pos_X, converterUnit.Pos_Y + converterUnitConverterOutPort.Pos_Y);
                         
                         PortDirection port = GetPortDirection(dir);
                         var singleGridData = GetGridDataOnBoard(checkPos_X, checkPos_Y);
                         
                         if (singleGridData == null || singleGridData.singleGridType != SingleGridType.Line)
                         {
-                            converterUnit.SetOutPortHeadVisible(vector2Int, port, false);
+                            converterUnit.SetOutPortHeadVisible(portPos, port, false);
                             continue;
                         }
             
@@ -409,11 +409,11 @@ namespace Telvelor.Gameplay
                         if (singleGridData.GridData["InPort"].Value<int>() == (int)InvertPortDirection(port))
                         {
                             isConverterOutPortConnectedToEnd = true;
-                            converterUnit.SetOutPortHeadVisible(vector2Int, port, true);
+                            converterUnit.SetOutPortHeadVisible(portPos, port, true);
                         }
                         else
                         {
-                            converterUnit.SetOutPortHeadVisible(vector2Int, port, false);
+                            converterUnit.SetOutPortHeadVisible(portPos, port, false);
                         }
                     }
                     converterUnitConverterOutPort.SetIsConnectToEnd(isConverterOutPortConnectedToEnd);
@@ -423,7 +423,7 @@ namespace Telvelor.Gameplay
 
             // Begins true, so a level with no end units counts as complete as soon as this check
             // runs.
-            bool isAllConverterOutPortConnectedToEnd = true;
+            bool isAllEndPointConnectedToStart = true;
             var allEndPointUnitData = UnitDatas.FindAll(x => x.unitType == UnitType.EndUnit);
             foreach (var unitData in allEndPointUnitData)
             {
@@ -460,13 +460,13 @@ namespace Telvelor.Gameplay
                 endPointUnit.SetIsConnectToStart(isEndPointConnectedToStart);
                 if (isEndPointConnectedToStart == false)
                 {
-                    isAllConverterOutPortConnectedToEnd = false;
+                    isAllEndPointConnectedToStart = false;
                 }
             }
             
             // Only end points decide completion; the start and converter flags only drive their
             // visuals.
-            if (isAllConverterOutPortConnectedToEnd)
+            if (isAllEndPointConnectedToStart)
             {
                 GoToNextLevel();
             }

@@ -44,7 +44,7 @@ namespace Telvelor.Gameplay
 
             Vector2Int origin = new Vector2Int(xPos, yPos);
             Vector2Int diff = origin - currMouseOnPos.Value;
-            bool trickCalculation = false;
+            bool isStepOnY = false;
             // Walks from the last handled cell to the hovered cell one grid step at a time,
             // alternating x and y steps, so a fast mouse jump still yields a 4-connected path.
             // Moving from (2,2) to (4,3) visits (3,2), (3,3), then (4,3).
@@ -52,15 +52,15 @@ namespace Telvelor.Gameplay
             {
                 // If the current axis has no distance left, flip to the other axis without
                 // stepping. Since diff is non-zero here, the other axis always has distance left.
-                if ((trickCalculation && diff.y == 0) || (!trickCalculation && diff.x == 0))
+                if ((isStepOnY && diff.y == 0) || (!isStepOnY && diff.x == 0))
                 {
-                    trickCalculation = !trickCalculation;
+                    isStepOnY = !isStepOnY;
                     continue;
                 }
                 
-                int sign = Mathf.RoundToInt(Mathf.Sign(trickCalculation ? diff.y:diff.x));
+                int sign = Mathf.RoundToInt(Mathf.Sign(isStepOnY ? diff.y:diff.x));
 
-                if (trickCalculation)
+                if (isStepOnY)
                 {
                     diff.y -= sign;
                 }
@@ -75,7 +75,7 @@ namespace Telvelor.Gameplay
                 int newPosY = origin.y - diff.y;
                 
                 TryToUpdateDataByHoverMousePos(newPosX,newPosY);
-                trickCalculation = !trickCalculation;
+                isStepOnY = !isStepOnY;
                 // A step can end drawing (auto-complete calls OnPointerUp and switches to the off
                 // state). Stop there so the remaining steps never touch the cleared line.
                 if (lineDrawer.board.currState != lineDrawer.board.drawingState)
@@ -438,15 +438,15 @@ namespace Telvelor.Gameplay
         /// </summary>
         private bool CheckLineValidation()
         {
-            SingleGirdData[,] indexes = lineDrawer.gridHolder.AllGridData;
+            SingleGirdData[,] allGridData = lineDrawer.gridHolder.AllGridData;
             int[,][] dataMap = GetVirtualLineOnGridMapping();
 
             foreach (var point in lineDrawer.currVirtualLine.keyPoints)
             {
-                SingleGridType gridType = indexes[point.xPos, point.yPos].singleGridType;
+                SingleGridType gridType = allGridData[point.xPos, point.yPos].singleGridType;
                 if (gridType == SingleGridType.EndPoint || gridType == SingleGridType.ConverterInPoint)
                 {
-                    return (string)indexes[point.xPos, point.yPos].GridData["LineName"] ==
+                    return (string)allGridData[point.xPos, point.yPos].GridData["LineName"] ==
                            lineDrawer.currVirtualLine.LineName;
                 }
                 
@@ -467,13 +467,13 @@ namespace Telvelor.Gameplay
             {
                 return true;
             }
-            SingleGridType gridType1 = indexes[endPnt.xPos, endPnt.yPos].singleGridType;
-            if (gridType1 == SingleGridType.EndPoint||gridType1 == SingleGridType.ConverterInPoint)
+            SingleGridType endGridType = allGridData[endPnt.xPos, endPnt.yPos].singleGridType;
+            if (endGridType == SingleGridType.EndPoint||endGridType == SingleGridType.ConverterInPoint)
             {
-                return (string)indexes[endPnt.xPos, endPnt.yPos].GridData["LineName"] ==
+                return (string)allGridData[endPnt.xPos, endPnt.yPos].GridData["LineName"] ==
                        lineDrawer.currVirtualLine.LineName;
             }
-            if (gridType1 != SingleGridType.Empty)
+            if (endGridType != SingleGridType.Empty)
             {
                 return false;
             }

@@ -227,13 +227,13 @@ namespace Telvelor.Gameplay
             // the previous colours. Invalid lines use the shared invalid colours.
             if (isValidation)
             {
-                var data2 = lineSettings.lineColorDatas.Find(x => x.LineName == LineName);
+                var colorData = lineSettings.lineColorDatas.Find(x => x.LineName == LineName);
 
-                if(data2 == null) return;
+                if(colorData == null) return;
 
-                cachedMaterial.SetColor("_LineEdgeColor", data2.LineEdgeColor);
-                cachedMaterial.SetColor("_LineBaseColor", data2.LineBaseColor);
-                cachedMaterial.SetColor("_LineWireColor", data2.LineWireColor);
+                cachedMaterial.SetColor("_LineEdgeColor", colorData.LineEdgeColor);
+                cachedMaterial.SetColor("_LineBaseColor", colorData.LineBaseColor);
+                cachedMaterial.SetColor("_LineWireColor", colorData.LineWireColor);
             }
             else
             {
@@ -264,13 +264,13 @@ namespace Telvelor.Gameplay
 
             if (isValidation)
             {
-                var data2 = lineSettings.lineColorDatas.Find(x => x.LineName == LineName);
+                var colorData = lineSettings.lineColorDatas.Find(x => x.LineName == LineName);
 
-                if(data2 == null) return;
+                if(colorData == null) return;
                 
-                cachedMaterial.SetColor("_LineEdgeColor", data2.LineEdgeColor);
-                cachedMaterial.SetColor("_LineBaseColor", data2.LineBaseColor);
-                cachedMaterial.SetColor("_LineWireColor", data2.LineWireColor);
+                cachedMaterial.SetColor("_LineEdgeColor", colorData.LineEdgeColor);
+                cachedMaterial.SetColor("_LineBaseColor", colorData.LineBaseColor);
+                cachedMaterial.SetColor("_LineWireColor", colorData.LineWireColor);
             }
             else
             {
