@@ -87,8 +87,7 @@ namespace Telvelor.BaseSystem
         /// </summary>
         public void SetGamePause(bool isPaused)
         {
-            FMOD.Studio.System studio = RuntimeManager.StudioSystem;
-            studio.setParameterByName("isPaused", isPaused ? 1f : 0f);
+            RuntimeManager.StudioSystem.setParameterByName("isPaused", isPaused ? 1f : 0f);
         }
 
         public void SetMusicVolume(float volume)

@@ -145,12 +145,11 @@ namespace Telvelor.Gameplay
             }
 
             // The cell being left becomes a keyPoint, and the new cell becomes EndPoint.
-            VirtualLineKeyPoint temp = new VirtualLineKeyPoint
+            lineDrawer.currVirtualLine.keyPoints.Add(new VirtualLineKeyPoint
             {
                 xPos = currMouseOnPos.Value.x,
                 yPos = currMouseOnPos.Value.y
-            };
-            lineDrawer.currVirtualLine.keyPoints.Add(temp);
+            });
             lineDrawer.currVirtualLine.EndPoint = new VirtualLineKeyPoint
             {
                 xPos = xPos,
@@ -553,18 +552,16 @@ namespace Telvelor.Gameplay
             {
                 return false;
             }
-            VirtualLineKeyPoint temp = new VirtualLineKeyPoint
+            lineDrawer.currVirtualLine.keyPoints.Add(new VirtualLineKeyPoint
             {
                 xPos = currMouseOnPos.Value.x,
                 yPos = currMouseOnPos.Value.y
-            };
-            lineDrawer.currVirtualLine.keyPoints.Add(temp);
-            VirtualLineKeyPoint endPnt = new VirtualLineKeyPoint
+            });
+            lineDrawer.currVirtualLine.EndPoint = new VirtualLineKeyPoint
             {
                 xPos = xPos,
                 yPos = yPos
             };
-            lineDrawer.currVirtualLine.EndPoint = endPnt;
             RefreshVirtualLineDrawing();
             ApplyVirtualLineToGrid();
             OnPointerUp(gridData, xPos, yPos);

@@ -53,10 +53,8 @@ namespace Telvelor.Gameplay
 
         private void OnClickOnAStartPoint(SingleGirdData data, int x, int y)
         {
-            string lineName = (string)data.GridData["LineName"];
-
             VirtualLineData lineData = new VirtualLineData();
-            lineData.LineName = lineName;
+            lineData.LineName = (string)data.GridData["LineName"];
             lineData.StartPoint = new VirtualLineKeyPoint
             {
                 xPos = x,

@@ -159,8 +159,7 @@ namespace NewPlayText
 
             SettingUpProfile();
 
-            StartNode startNode = currGraph.GetStartPoint(this.Language);
-            currNode = startNode;
+            currNode = currGraph.GetStartPoint(this.Language);
             GoNextNode();
         }
 
