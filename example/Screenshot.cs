@@ -129,7 +129,7 @@ namespace Example
             {
                 return;
             }
-            s.AppendLine($"board {grid.Width}x{grid.Height}, a cell is 100 px (x right, y up); pointer input {(grid.MouseClickProjector.enabled ? "on" : "off")}");
+            s.AppendLine($"board {grid.Width}x{grid.Height}, a cell is {Camera.PixelsPerUnit} px (x right, y up); pointer input {(grid.MouseClickProjector.enabled ? "on" : "off")}");
             for (int y = grid.Height - 1; y >= 0; y--)
             {
                 s.Append($"{y,3} |");

@@ -107,7 +107,7 @@ namespace Tests
         /// <summary>Moves the pointer to the middle of a board cell.</summary>
         public static void Point(int x, int y)
         {
-            Input.mousePosition = new Vector3(x * 100 + 50, y * 100 + 50, 0);
+            Input.mousePosition = new Vector3((x + 0.5f) * Camera.PixelsPerUnit, (y + 0.5f) * Camera.PixelsPerUnit, 0);
             Host.Step();
         }
 

@@ -87,7 +87,7 @@ namespace Telvelor.BaseSystem
             AddressMgr.Init();
 
             //Init Screen Utilities
-            ScreenUtilities screen = SingletonBase<ScreenUtilities>.I();
+            SingletonBase<ScreenUtilities>.I();
 
             // Settings and the save file load at the same time. Both waits must pass before the
             // loading panel is fetched.
@@ -117,7 +117,7 @@ namespace Telvelor.BaseSystem
             yield return new WaitUntil(() => loadPanel);
             Debug.Log("Load in ready C");
 
-            PlayTimer playTimer = SingletonBase<PlayTimer>.I();
+            SingletonBase<PlayTimer>.I();
            
 
             // Resets any time scale left over from before initialisation.
@@ -328,7 +328,7 @@ namespace Telvelor.BaseSystem
             // paused while Loading.
             if (gameStatus != GameStatus.InGameMenu)
             {
-                Time.timeScale = 1;
+                Time.timeScale = Constant.DefaultTimeScale;
                 OnShowGameMenuUI(false);
                 if(gameStatus!= GameStatus.Loading)
                 SingletonBase<AudioMgr>.I().SetGamePause(false);
