@@ -74,23 +74,23 @@ namespace Telvelor.Gameplay
                 }
             }
 
-            foreach (var inPorts in converterInPorts)
+            foreach (var inPort in converterInPorts)
             {
                 var portJson = new Newtonsoft.Json.Linq.JObject();
-                portJson.Add("LineName", inPorts.LineName);
+                portJson.Add("LineName", inPort.LineName);
 
-                temp[inPorts.Pos_X, inPorts.Pos_Y] = new SingleGirdData()
+                temp[inPort.Pos_X, inPort.Pos_Y] = new SingleGirdData()
                 {
                     singleGridType = SingleGridType.ConverterInPoint,
                     GridData = portJson,
                 };
             }
 
-            foreach (var outPorts in converterOutPorts)
+            foreach (var outPort in converterOutPorts)
             {
                 var portJson = new Newtonsoft.Json.Linq.JObject();
-                portJson.Add("LineName", outPorts.LineName);
-                temp[outPorts.Pos_X, outPorts.Pos_Y] = new SingleGirdData()
+                portJson.Add("LineName", outPort.LineName);
+                temp[outPort.Pos_X, outPort.Pos_Y] = new SingleGirdData()
                 {
                     singleGridType = SingleGridType.ConverterOutPoint,
                     GridData = portJson,

@@ -246,17 +246,17 @@ namespace Telvelor.Gameplay
                 }
 
                 var pnts = lineDrawer.currVirtualLine.keyPoints.FindAll(pnt => pnt.xPos == newPosX && pnt.yPos == newPosY);
-                bool isValid = true;
+                bool isAwayFromLastKeyPoint = true;
                 int lastIndex = lineDrawer.currVirtualLine.keyPoints.Count - 1;
                 foreach (var pnt in pnts)
                 {
                     if (lineDrawer.currVirtualLine.keyPoints.IndexOf(pnt) == lastIndex)
                     {
-                        isValid = false;
+                        isAwayFromLastKeyPoint = false;
                     }
                 }
 
-                if (!isValid)
+                if (!isAwayFromLastKeyPoint)
                 {
                     return false;
                 }
