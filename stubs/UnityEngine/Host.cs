@@ -1,6 +1,6 @@
 // Stand-in for Unity's player loop. Unity can't be had here: Host plays the part of the player
 // that steps frames, calls the scripts' lifecycle methods by reflection, runs coroutines and
-// finishes asynchronous operations. Step and RunFrames are stand-in-only, for the host.
+// finishes asynchronous operations. Step, RunSeconds and Build are stand-in-only, for the host.
 using System;
 using System.Collections;
 using System.Collections.Generic;
